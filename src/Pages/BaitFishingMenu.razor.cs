@@ -5,7 +5,6 @@ using System.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
 using System.Collections.Generic;
-using Microsoft.AspNetCore.Components.Layouts;
 using System.Threading;
 
 namespace Quepland.Pages
@@ -26,13 +25,13 @@ namespace Quepland.Pages
 		private GameItem caughtFish;
 		private bool isAutoCollecting;
 
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
 			builder.AddContent(0, LoadMenu());
 		}
 
 		[Parameter]
-		private string thisArea { get; set; }
+		public string thisArea { get; set; }
 
 		private RenderFragment LoadBait() => builder =>
 		{
@@ -267,7 +266,7 @@ namespace Quepland.Pages
 			GameState.UpdateState();
 		}
 
-		protected override void OnInit()
+		protected override void OnInitialized()
 		{
 			GameState.StateChanged += OnGameStateChanged;
 			StateHasChanged();

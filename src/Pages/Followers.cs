@@ -10,32 +10,28 @@
 
 namespace Quepland.Pages
 {
-    using Microsoft.AspNetCore.Blazor;
     using Microsoft.AspNetCore.Components;
-    using Microsoft.AspNetCore.Components.Builder;
-    using Microsoft.AspNetCore.Components.Layouts;
     using Microsoft.AspNetCore.Components.Routing;
-    using Microsoft.AspNetCore.Components.RenderTree;
+    using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.JSInterop;
     using Blazored.LocalStorage;
     using System;
-    using Microsoft.AspNetCore.Blazor.Services;
     using System.Net.Http;
-    [Microsoft.AspNetCore.Components.Layouts.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
+    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
     [Microsoft.AspNetCore.Components.RouteAttribute("/Followers")]
     public class Followers : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
     {
         /// <summary>
         /// Used only by Return, which sends the player to the bank page.
         /// </summary>
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private WebAssemblyUriHelper UriHelper { get; set; }
+        [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager UriHelper { get; set; }
 
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private GameState GameState { get; set; }
 
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private HttpClient Http { get; set; }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "button");
             builder.AddAttribute(1, "class", "btn btn-primary");
@@ -162,7 +158,7 @@ namespace Quepland.Pages
             GameState.UpdateState();
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             // Set up a handler for state changes (e.g., from the menus Blazor components)
             GameState.StateChanged += OnGameStateChanged;

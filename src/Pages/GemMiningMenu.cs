@@ -12,21 +12,17 @@
 
 namespace Quepland.Pages
 {
-    using Microsoft.AspNetCore.Blazor;
     using Microsoft.AspNetCore.Components;
-    using Microsoft.AspNetCore.Components.Builder;
-    using Microsoft.AspNetCore.Components.Layouts;
     using Microsoft.AspNetCore.Components.Routing;
-    using Microsoft.AspNetCore.Components.RenderTree;
+    using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.JSInterop;
     using Blazored.LocalStorage;
     using System;
-    using Microsoft.AspNetCore.Blazor.Services;
     using System.Net.Http;
     using System.Collections.Generic;
     [Microsoft.AspNetCore.Components.RouteAttribute("/{thisArea}/GemMining/")]
-    [Microsoft.AspNetCore.Components.Layouts.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
+    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
     public class GemMiningMenu : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
     {
         Area area;
@@ -69,7 +65,7 @@ namespace Quepland.Pages
         /// Bound from the first URL segment of the route, for example "Forest" for
         /// "/Forest/GemMining/".
         /// </summary>
-        [global::Microsoft.AspNetCore.Components.ParameterAttribute] private string thisArea { get; set; }
+        [global::Microsoft.AspNetCore.Components.ParameterAttribute] public string thisArea { get; set; }
 
         /// <summary>
         /// Set to true by StopGathering and reset to false by MineGems and SearchForNewVein. While
@@ -77,7 +73,7 @@ namespace Quepland.Pages
         /// </summary>
         private bool stopMining = false;
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             // The whole page comes from the fragment LoadMenu returns, added as one content item
             // at sequence 0.
@@ -358,7 +354,7 @@ namespace Quepland.Pages
             GameState.UpdateState();
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             // Set up a handler for state changes (e.g., from the menus Blazor components)
             GameState.StateChanged += OnGameStateChanged;

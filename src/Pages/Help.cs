@@ -7,29 +7,25 @@
 
 namespace Quepland.Pages
 {
-    using Microsoft.AspNetCore.Blazor;
     using Microsoft.AspNetCore.Components;
-    using Microsoft.AspNetCore.Components.Builder;
-    using Microsoft.AspNetCore.Components.Layouts;
     using Microsoft.AspNetCore.Components.Routing;
-    using Microsoft.AspNetCore.Components.RenderTree;
+    using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.JSInterop;
     using Blazored.LocalStorage;
     using System;
-    using Microsoft.AspNetCore.Blazor.Services;
     using System.Net.Http;
-    [Microsoft.AspNetCore.Components.Layouts.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
+    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
     [Microsoft.AspNetCore.Components.RouteAttribute("/Help")]
     public class Help : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
     {
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private WebAssemblyUriHelper UriHelper { get; set; }
+        [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager UriHelper { get; set; }
 
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private GameState GameState { get; set; }
 
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private HttpClient Http { get; set; }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             // AddMarkupContent inserts each string as HTML rather than escaped text, so the tags
             // inside it render as real elements. The sequence numbers 0 to 11 are fixed and
@@ -59,7 +55,7 @@ namespace Quepland.Pages
             UriHelper.NavigateTo($"/Bank/");
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             // Set up a handler for state changes (e.g., from the menus Blazor components)
             GameState.StateChanged += OnGameStateChanged;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 using Microsoft.JSInterop;
 using System.Diagnostics;
 using Blazored.LocalStorage;
@@ -44,10 +43,10 @@ namespace Quepland.Pages
         private string skill;
         private int skillLevel;
 
-        private ElementRef simpleList;
+        private ElementReference simpleList;
         #endregion
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.AddMarkupContent(0, "<h1>Hello, Welcome to Quepland!</h1>\r\n\r\n");
 
@@ -152,7 +151,7 @@ namespace Quepland.Pages
                     __builder.AddContent(58, "Item ID:");
                     __builder.OpenElement(59, "input");
                     __builder.AddAttribute(60, "type", "number");
-                    __builder.AddAttribute(61, "value", BindMethods.GetValue(itemID));
+                    __builder.AddAttribute(61, "value", BindConverter.FormatValue(itemID));
                     __builder.AddAttribute(62, "onchange", EventCallback.Factory.CreateBinder(this, (int __value) => itemID = __value, itemID));
                     __builder.CloseElement();
                     __builder.CloseElement();
@@ -161,7 +160,7 @@ namespace Quepland.Pages
                     __builder.AddContent(65, "Amount:");
                     __builder.OpenElement(66, "input");
                     __builder.AddAttribute(67, "type", "number");
-                    __builder.AddAttribute(68, "value", BindMethods.GetValue(amount));
+                    __builder.AddAttribute(68, "value", BindConverter.FormatValue(amount));
                     __builder.AddAttribute(69, "onchange", EventCallback.Factory.CreateBinder(this, (int __value) => amount = __value, amount));
                     __builder.CloseElement();
                     __builder.CloseElement();
@@ -180,7 +179,7 @@ namespace Quepland.Pages
                     __builder.AddContent(78, "Skill:");
                     __builder.OpenElement(79, "input");
                     __builder.AddAttribute(80, "type", "text");
-                    __builder.AddAttribute(81, "value", BindMethods.GetValue(skill));
+                    __builder.AddAttribute(81, "value", BindConverter.FormatValue(skill));
                     __builder.AddAttribute(82, "onchange", EventCallback.Factory.CreateBinder(this, (string __value) => skill = __value, skill));
                     __builder.CloseElement();
                     __builder.CloseElement();
@@ -189,7 +188,7 @@ namespace Quepland.Pages
                     __builder.AddContent(85, "Level:");
                     __builder.OpenElement(86, "input");
                     __builder.AddAttribute(87, "type", "number");
-                    __builder.AddAttribute(88, "value", BindMethods.GetValue(skillLevel));
+                    __builder.AddAttribute(88, "value", BindConverter.FormatValue(skillLevel));
                     __builder.AddAttribute(89, "onchange", EventCallback.Factory.CreateBinder(this, (int __value) => skillLevel = __value, skillLevel));
                     __builder.CloseElement();
                     __builder.CloseElement();
@@ -733,14 +732,14 @@ namespace Quepland.Pages
             Program.playfabManager.Save(GameState.GetSaveStringEncrypted(Program.areaManager, Program.followerManager, Program.npcManager, Program.buildingManager, Program.battleManager));
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnGameStateChanged;
             GameState.UpdateState();
             StateHasChanged();
         }
 
-        protected async override Task OnInitAsync()
+        protected async override Task OnInitializedAsync()
         {
             saveGameExists = await asyncLocalStorage.GetItemAsync<bool>("SaveGameExists");
             GameState.JSRuntime = JSRuntime;
@@ -771,6 +770,7 @@ namespace Quepland.Pages
                 // Set up the banks and set data
                 GameState.GetPlayerBank().AddItemsToCurrentTab(Program.itemDatabase.GetAllItemIDs());
                 GameState.GetPlayerBank().GetInventory().isBank = true;
+                GameState.GetPlayerBank().GetInventory().LoadItems(Extensions.GetItemDicFromString(await Http.GetStringAsync("data/bank.txt"), Program.itemDatabase));
                 GameState.LoadMonsters(Program.battleManager.GetAllMonsters());
              
                 GameState.gameDataLoaded = true;
@@ -845,7 +845,7 @@ namespace Quepland.Pages
             }
         }
 
-        protected override void OnAfterRender()
+        protected override void OnAfterRender(bool firstRender)
         {
             safeToLoadGame = true;
         }

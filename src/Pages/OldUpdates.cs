@@ -1,15 +1,13 @@
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
-using Microsoft.AspNetCore.Blazor;
-using Microsoft.AspNetCore.Blazor.Services;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using System.Net.Http;
 
 namespace Quepland.Pages
 {
-    [Microsoft.AspNetCore.Components.Layouts.Layout(typeof(Quepland.Shared.MainLayout))]
+    [Microsoft.AspNetCore.Components.Layout(typeof(Quepland.Shared.MainLayout))]
     [Route("/OldUpdates")]
     public class OldUpdates : ComponentBase, IDisposable
     {
@@ -212,7 +210,7 @@ namespace Quepland.Pages
         }
 
         [Inject]
-        WebAssemblyUriHelper UriHelper { get; set; }
+        NavigationManager UriHelper { get; set; }
 
         [Inject]
         IJSRuntime JSRuntime { get; set; }
@@ -228,7 +226,7 @@ namespace Quepland.Pages
 
         [Inject] private GameState GameState { get; set; }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();

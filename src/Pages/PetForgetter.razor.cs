@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 
 namespace Quepland.Pages
 {
@@ -22,7 +21,7 @@ namespace Quepland.Pages
         private bool confirmed;
         private int costToForget;
 
-        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenElement(0, "p");
             __builder.AddContent(1, "Cost to forget:");
@@ -33,7 +32,7 @@ namespace Quepland.Pages
             __builder.AddMarkupContent(5, "\r\n    ");
             __builder.OpenElement(6, "input");
             __builder.AddAttribute(7, "type", "checkbox");
-            __builder.AddAttribute(8, "checked", Microsoft.AspNetCore.Components.BindMethods.GetValue(forgetAllLevels));
+            __builder.AddAttribute(8, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(forgetAllLevels));
             __builder.AddAttribute(9, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => forgetAllLevels = __value, forgetAllLevels));
             __builder.CloseElement();
             __builder.AddMarkupContent(10, "\r\n    Forget to level 1?\r\n");
@@ -258,7 +257,7 @@ namespace Quepland.Pages
             costToForget = (int)Math.Min(3000 * Math.Pow(skill.GetSkillLevelUnboosted(), 1.3), 2000000000);
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnGameStateChanged;
             costToForget = 0;

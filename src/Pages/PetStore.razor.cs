@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Json;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Blazor.Services;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 using Microsoft.JSInterop;
 
 namespace Quepland.Pages
@@ -17,7 +16,7 @@ namespace Quepland.Pages
         [Inject]
         private IJSRuntime JSRuntime { get; set; }
         [Inject]
-        private WebAssemblyUriHelper UriHelper { get; set; }
+        private NavigationManager UriHelper { get; set; }
         [Inject]
         private MessageManager MessageManager { get; set; }
         [Inject]
@@ -31,7 +30,7 @@ namespace Quepland.Pages
         private string restoringPurchasesString = "";
         private bool isRestoringPurchases = false;
 
-        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.AddMarkupContent(0, "<h1>Welcome To The Pet Store</h1>\r\n\r\n");
             __builder.OpenElement(1, "button");
@@ -220,7 +219,7 @@ namespace Quepland.Pages
             isRestoringPurchases = true;
             GameState.UpdateState();
             restoringPurchasesString = "Restoring purchases... This may take a while.";
-            await JSRuntime.InvokeAsync<object>("kongregateFunctions.restorePurchases", new DotNetObjectRef(new PetPurchase(GameState)));
+            await JSRuntime.InvokeAsync<object>("kongregateFunctions.restorePurchases", DotNetObjectReference.Create(new PetPurchase(GameState)));
             isRestoringPurchases = false;
             GameState.UpdateState();
         }
@@ -229,7 +228,7 @@ namespace Quepland.Pages
         {
             if (GameState.userID == null || GameState.userID == "")
             {
-                await JSRuntime.InvokeAsync<object>("kongregateFunctions.showRegistration", new DotNetObjectRef(new PetPurchase(GameState)));
+                await JSRuntime.InvokeAsync<object>("kongregateFunctions.showRegistration", DotNetObjectReference.Create(new PetPurchase(GameState)));
                 GameState.UpdateState();
                 return;
             }
@@ -237,7 +236,7 @@ namespace Quepland.Pages
                 await ConnectToPlayFab();
             currentPetToBuy = pet;
             GameState.petToBuy = pet;
-            await JSRuntime.InvokeAsync<object>("kongregateFunctions.purchasePet", pet.Identifier, new DotNetObjectRef(new PetPurchase(GameState)));
+            await JSRuntime.InvokeAsync<object>("kongregateFunctions.purchasePet", pet.Identifier, DotNetObjectReference.Create(new PetPurchase(GameState)));
             GameState.UpdateState();
         }
 
@@ -330,7 +329,7 @@ namespace Quepland.Pages
 
             foreach (Pet p in buyablePets)
             {
-                Skill[] skills = await Http.GetJsonAsync<Skill[]>("data/skills.json");
+                Skill[] skills = await Http.GetFromJsonAsync<Skill[]>("data/skills.json");
                 p.skills = skills.ToList();
             }
             GameState.buyablePets = buyablePets;
@@ -358,7 +357,7 @@ namespace Quepland.Pages
             GameState.UpdateState();
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             if (buyablePets.Count == 0)
             {

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using Microsoft.AspNetCore.Blazor.Services;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 
 namespace Quepland.Pages
 {
@@ -12,13 +10,13 @@ namespace Quepland.Pages
     public class PetUpdate : ComponentBase, IDisposable
     {
         [Inject]
-        private WebAssemblyUriHelper UriHelper { get; set; }
+        private NavigationManager UriHelper { get; set; }
         [Inject]
         private GameState GameState { get; set; }
         [Inject]
         private HttpClient Http { get; set; }
 
-        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.AddMarkupContent(0, "<p>With pets now in the game, Quepland has its first in-app purchases included with the update. I realize microtransactions are a very contentious issue, so I thought it might be good to explain my view on them here.</p>\r\n\r\n\r\n");
             __builder.AddMarkupContent(1, "<p>I spent a good amount of time thinking about what kind of monetization I wanted to add to Quepland. While leaving everything completely free would be nice, \r\n    I currently would be making more money working a part time minimum wage job one day a week than what I'm earning with Quepland.\r\n    I really like the way the game is turning out and I would love to continue to develop it for a long time, but with the\r\n    way things are going I am going to have to start working on other projects. With that in mind, I am adding some small microtransactions to the game\r\n    to see if it is a viable source of income, or if I need to make multiple games in order to get by on Kongregate.</p>\r\n\r\n");
@@ -28,7 +26,7 @@ namespace Quepland.Pages
             __builder.AddMarkupContent(5, "<p>So these are pets. I realize this is a ton of text, but I figure if a few people read it the information can disseminate to the less interested players.</p>");
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();

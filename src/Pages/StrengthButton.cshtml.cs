@@ -7,7 +7,6 @@
  */
 using System.Threading;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 using Quepland.Shared;
 
 namespace Quepland.Pages {
@@ -19,7 +18,7 @@ namespace Quepland.Pages {
         [Inject] private GameState GameState { get; set; }
         [Inject] private System.Net.Http.HttpClient Http { get; set; }
 
-        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder) {
+        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder) {
             builder.OpenElement(0, "p");
             builder.AddContent(1, RenderButton());
             builder.CloseElement();
@@ -98,7 +97,7 @@ namespace Quepland.Pages {
             return "";
         }
 
-        protected override void OnInit() {            
+        protected override void OnInitialized() {            
             GameState.StateChanged += OnGameStateChanged;            
             StateHasChanged();
         }

@@ -5,7 +5,6 @@
  * reads that state.
  */
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Layouts;
 using Quepland.Shared;
 
 namespace Quepland.Pages {
@@ -15,13 +14,13 @@ namespace Quepland.Pages {
         [Inject] private GameState GameState { get; set; }
         [Inject] private System.Net.Http.HttpClient Http { get; set; }
 
-        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.RenderTree.RenderTreeBuilder builder) {
+        protected override void BuildRenderTree (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder) {
             builder.AddMarkupContent(0, "<h1>The Workshop</h1>\r\n");
             builder.AddMarkupContent(1, "<p>Inside you find all the tools you need to start processing lumber.</p>");
         }
 
         #pragma warning disable 1998
-        protected override void OnInit() {            
+        protected override void OnInitialized() {            
             GameState.StateChanged += OnGameStateChanged;            
             StateHasChanged();
         }

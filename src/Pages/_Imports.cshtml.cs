@@ -1,7 +1,7 @@
 /*
  * Marks an empty class with the MainLayout layout; Execute does nothing.
  */
-using Microsoft.AspNetCore.Components.Layouts;
+using Microsoft.AspNetCore.Components;
 using Quepland.Shared;
 
 namespace Quepland.Pages {

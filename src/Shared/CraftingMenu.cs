@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
+using Microsoft.AspNetCore.Components.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace Quepland.Shared
         }
 
         [Parameter]
-        private int splitViewPosition { get; set; }
+        public int splitViewPosition { get; set; }
 
         bool hasItemsToShow = false;
         private RenderFragment LoadCraftingMenu() => builder =>
@@ -319,7 +319,7 @@ namespace Quepland.Shared
             return items;
         }
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnInventoryStateChanged;
             StateHasChanged();

@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
+using Microsoft.AspNetCore.Components.Rendering;
 using System;
 
 namespace Quepland.Shared
@@ -70,7 +70,7 @@ namespace Quepland.Shared
             GameState.GetPlayer().LastLevelledSkill = skill;
         }
         
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnInventoryStateChanged;
             StateHasChanged();

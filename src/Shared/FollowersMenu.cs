@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
-using Microsoft.AspNetCore.Blazor.Services;
+using Microsoft.AspNetCore.Components.Rendering;
 using Quepland.Shared;
 using System;
 using System.Net.Http;
@@ -11,14 +10,14 @@ namespace Quepland.Shared
     public class FollowersMenu : ComponentBase, IDisposable
     {
         [Inject]
-        private WebAssemblyUriHelper UriHelper { get; set; }
+        private NavigationManager UriHelper { get; set; }
         [Inject]
         private GameState GameState { get; set; }
         [Inject]
         private HttpClient Http { get; set; }
 
         [Parameter]
-        private int splitViewPosition { get; set; }
+        public int splitViewPosition { get; set; }
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "p");
@@ -149,7 +148,7 @@ namespace Quepland.Shared
         }
 
 
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();

@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
+using Microsoft.AspNetCore.Components.Rendering;
 using System;
 
 namespace Quepland.Shared
@@ -23,7 +23,7 @@ namespace Quepland.Shared
                 builder.CloseElement();
             }
         };
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnInventoryStateChanged;
             StateHasChanged();

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
 namespace Quepland.Shared {
@@ -22,7 +23,7 @@ namespace Quepland.Shared {
 
         private GameItem currentUsedItem;
         private int[,] usableIDs;
-        private ElementRef inventoryRef;
+        private ElementReference inventoryRef;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder) {
             builder.OpenElement(0, "div");
@@ -100,12 +101,12 @@ namespace Quepland.Shared {
                     builder.AddAttribute(16, "src", "data/ItemIcons/Unlock.png");
                     builder.AddAttribute(17, "style", "width:20px;opacity:0.6;margin:2px");
                 }
+                builder.AddAttribute(21, "onclick", new Action(() => { ToggleLock(item.Key); }));
                 builder.OpenElement(18, "img");
                 builder.AddAttribute(19, "src", "data/ItemIcons/Down.png");
                 builder.AddAttribute(20, "style", "width:10px;opacity:0.6;margin:1px");
                 builder.CloseElement();
                 builder.CloseElement();
-                builder.AddAttribute(21, "onclick", new Action(() => { ToggleLock(item.Key); }));
                 builder.CloseElement();
                 builder.AddContent(22, item.Key.ItemName);
                 builder.OpenElement(23, "div");
@@ -736,15 +737,15 @@ namespace Quepland.Shared {
             Console.WriteLine("nothing");
         }
 
-        private void TestOnDrag(UIDragEventArgs uIDragEvent) {
+        private void TestOnDrag(DragEventArgs uIDragEvent) {
             Console.WriteLine(uIDragEvent.DataTransfer.Items[0].Kind);
         }
         
-        protected override void OnInit() {
+        protected override void OnInitialized() {
             GameState.StateChanged += OnInventoryStateChanged;
         }
 
-        protected override void OnAfterRender() {
+        protected override void OnAfterRender(bool firstRender) {
             
         }
 

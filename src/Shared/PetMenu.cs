@@ -8,7 +8,7 @@
  */
 using System;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.RenderTree;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Quepland.Shared
 {
@@ -50,7 +50,7 @@ namespace Quepland.Shared
         /// Passed through to MenuButtons in the list view only. The detail view opens MenuButtons
         /// without it.
         /// </summary>
-        [Parameter] int splitViewPosition { get; set; }
+        [Parameter] public int splitViewPosition { get; set; }
 
         /// <summary>
         /// Builds the list view: menu buttons, then a header row whose cells each set one sort key,
@@ -499,7 +499,7 @@ namespace Quepland.Shared
         /// Subscribes once when the component initializes. From then on, every StateChanged event
         /// re-renders whichever view is active.
         /// </summary>
-        protected override void OnInit()
+        protected override void OnInitialized()
         {
             GameState.StateChanged += OnInventoryStateChanged;
             StateHasChanged();
