@@ -105,7 +105,7 @@ namespace Quepland.Shared
             {
                 //You need at least the amount to make and destroy at least one of the item used to create.
                 int max = Math.Max(item.AmountOfIngredientsToCreate, 1);
-                int amount = Math.Min(GameState.GetPlayerInventory().GetAmountOfItem(sourceItem), GameState.GetPlayerInventory().GetAmountOfItem(item) / max);
+                int amount = Math.Min(GameState.GetPlayerInventory().GetAmountOfItem(sourceItem), GameState.GetPlayerInventory().GetAmountOfItem(sourceItem) / max);
 
                 if (itemUsed.DestroyOnUse)
                 {
