@@ -240,10 +240,12 @@ namespace Quepland.Pages
 			if (GameState.autoCollectTimer != null)
 			{
 				this.GameState.autoCollectTimer.Dispose();
+				GameState.autoCollectTimer = null;
 			}
 			if (GameState.gatherTimer != null)
 			{
 				GameState.gatherTimer.Dispose();
+				GameState.gatherTimer = null;
 				GameState.gatherItem = "";
 				GameState.isGathering = false;
 			}
