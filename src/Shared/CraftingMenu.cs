@@ -274,6 +274,7 @@ namespace Quepland.Shared
                 {
                     GameState.createRepeatTimer.Dispose();
                     GameState.createRepeatTimer = null;
+                    CancelUse();
                 }
                 GameState.safeToSave = true;
                 GameState.UpdateState();
