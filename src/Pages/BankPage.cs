@@ -35,8 +35,8 @@ namespace Quepland.Pages
             foreach (int id in bank.tabs[bank.currentTab])
             {
                 GameItem item = Program.itemDatabase.GetItemByID(id);
-                int amount = bank.GetInventory().GetAmountOfItem(item);
-                if (item == null || amount == 0)
+                int amount = item == null ? 0 : bank.GetInventory().GetAmountOfItem(item);
+                if (amount == 0)
                 {
                     continue;
                 }
