@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -74,17 +75,22 @@ namespace Quepland.Tests
         /// <summary>Holds every timer of the game, so none fires outside the renderer.</summary>
         protected void StopTimers()
         {
-            foreach (FieldInfo field in typeof(GameState).GetFields().Where(field => field.FieldType == typeof(Timer)))
+            foreach (Timer timer in GameTimers())
             {
-                (field.GetValue(GameState) as Timer)?.Change(Timeout.Infinite, Timeout.Infinite);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
             }
+        }
+
+        private IEnumerable<Timer> GameTimers()
+        {
+            return typeof(GameState).GetFields().Where(field => field.FieldType == typeof(Timer)).Select(field => field.GetValue(GameState) as Timer).Where(timer => timer != null);
         }
 
         protected override void Dispose(bool disposing)
         {
-            foreach (FieldInfo field in typeof(GameState).GetFields().Where(field => field.FieldType == typeof(Timer)))
+            foreach (Timer timer in GameTimers())
             {
-                (field.GetValue(GameState) as Timer)?.Dispose();
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -46,6 +46,18 @@ namespace Quepland.Tests
             return found.Substring("You found a ".Length).TrimEnd('.');
         }
 
+        /// <summary>Starts a game with a pickaxe equipped and Mining high enough for every gem, then finds a vein.</summary>
+        private IRenderedComponent<GemMiningMenu> StartMining(out string vein)
+        {
+            StartGame();
+            GameState.GetPlayer().GetSkill("Mining").SetSkillLevel(20);
+            Withdraw("Pickaxe", 1);
+            GameState.GetPlayer().EquipItem(Item("Pickaxe"));
+            var menu = Render<GemMiningMenu>(p => p.Add(c => c.thisArea, "Mountain"));
+            vein = FindVein(menu);
+            return menu;
+        }
+
         [Fact]
         public void FishingTickUsesBaitAndAddsAFishWithFishingExperience()
         {
@@ -67,13 +79,7 @@ namespace Quepland.Tests
         [Fact]
         public void MiningTickAddsAGemFromTheVeinFound()
         {
-            StartGame();
-            GameState.GetPlayer().GetSkill("Mining").SetSkillLevel(20);
-            Withdraw("Pickaxe", 1);
-            GameState.GetPlayer().EquipItem(Item("Pickaxe"));
-            var menu = Render<GemMiningMenu>(p => p.Add(c => c.thisArea, "Mountain"));
-
-            string vein = FindVein(menu);
+            var menu = StartMining(out string vein);
             Assert.Null(GameState.miningVeinSearchTimer);
             Reward reward = Program.itemDatabase.GetRewardByName(vein);
             Assert.Contains(new[] { "Emerald", "Topaz", "Chrysoberyl", "Sapphire", "Ruby", "Diamond" }, gem => vein.Contains(gem));
@@ -170,12 +176,7 @@ namespace Quepland.Tests
         [Fact]
         public void FullInventoryStopsMining()
         {
-            StartGame();
-            GameState.GetPlayer().GetSkill("Mining").SetSkillLevel(20);
-            Withdraw("Pickaxe", 1);
-            GameState.GetPlayer().EquipItem(Item("Pickaxe"));
-            var menu = Render<GemMiningMenu>(p => p.Add(c => c.thisArea, "Mountain"));
-            string vein = FindVein(menu);
+            var menu = StartMining(out string vein);
             Button(menu, "Mine " + vein).Click();
             StopTimers();
             Inventory.AddMultipleOfItem(Item("Trout"), Inventory.GetAvailableSpaces());
