@@ -1,7 +1,12 @@
 // STAND-IN for the PlayFab client SDK (cloud saves), which no registry here serves. It offers only
 // the client calls that PlayfabManager makes: a sign-in with a Kongregate user ID and token, and
-// that player's user data, kept in memory for the life of the page. No server is reached.
+// that player's user data. In the browser that data is kept in its local storage, under a key of
+// the stand-in's own, so that the cloud copy outlives a reload; elsewhere it is kept in memory for
+// the life of the process. No server is reached.
+using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices.JavaScript;
+using System.Text.Json;
 using System.Threading.Tasks;
 using PlayFab.ClientModels;
 
@@ -18,10 +23,17 @@ namespace PlayFab
         public PlayFabError Error { get; set; }
     }
 
-    public static class PlayFabClientAPI
+    public static partial class PlayFabClientAPI
     {
         private static readonly Dictionary<string, Dictionary<string, UserDataRecord>> userData = new Dictionary<string, Dictionary<string, UserDataRecord>>();
         private static string signedInPlayer;
+        private const string storageKey = "PlayFabStandIn.UserData.";
+
+        [JSImport("globalThis.localStorage.getItem")]
+        private static partial string GetStoredItem(string key);
+
+        [JSImport("globalThis.localStorage.setItem")]
+        private static partial void SetStoredItem(string key, string value);
 
         public static Task<PlayFabResult<LoginResult>> LoginWithKongregateAsync(LoginWithKongregateRequest request)
         {
@@ -32,7 +44,8 @@ namespace PlayFab
             signedInPlayer = "kongregate-" + request.KongregateId;
             if (!userData.ContainsKey(signedInPlayer))
             {
-                userData[signedInPlayer] = new Dictionary<string, UserDataRecord>();
+                string stored = OperatingSystem.IsBrowser() ? GetStoredItem(storageKey + signedInPlayer) : null;
+                userData[signedInPlayer] = stored == null ? new Dictionary<string, UserDataRecord>() : JsonSerializer.Deserialize<Dictionary<string, UserDataRecord>>(stored);
             }
             return Task.FromResult(new PlayFabResult<LoginResult> { Result = new LoginResult { PlayFabId = signedInPlayer } });
         }
@@ -46,6 +59,10 @@ namespace PlayFab
             foreach (var pair in request.Data)
             {
                 userData[signedInPlayer][pair.Key] = new UserDataRecord { Value = pair.Value };
+            }
+            if (OperatingSystem.IsBrowser())
+            {
+                SetStoredItem(storageKey + signedInPlayer, JsonSerializer.Serialize(userData[signedInPlayer]));
             }
             return Task.FromResult(new PlayFabResult<UpdateUserDataResult> { Result = new UpdateUserDataResult() });
         }

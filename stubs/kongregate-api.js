@@ -8,7 +8,6 @@ window.kongregateAPI = (function () {
             getUserId: function () { return 1; },
             getUsername: function () { return "LocalPlayer"; },
             getGameAuthToken: function () { return "local-token"; },
-            isGuest: function () { return false; },
             showRegistrationBox: function () { console.log("Kongregate stand-in: registration box requested."); }
         },
         stats: {

@@ -9,6 +9,8 @@ namespace Quepland
         private List<Skill> skills = new List<Skill>();
         private readonly List<GameItem> equippedItems = new List<GameItem>();
         private List<int> knownRecipes = new List<int>();
+        // What a pet skill has not yet learnt of the gains, below a whole point of experience.
+        private readonly Dictionary<Skill, long> petExperienceLeft = new Dictionary<Skill, long>();
         internal MessageManager messageManager;
 
         public int CurrentHP;
@@ -86,7 +88,10 @@ namespace Quepland
                 amount = (long)(amount * activePet.GetSkillBoost(petSkill));
                 if (!petSkill.IsBlocked)
                 {
-                    AddExperience(petSkill, activePet.Affinity == skillName ? amount / 5 : amount / 10);
+                    int share = activePet.Affinity == skillName ? 5 : 10;
+                    petExperienceLeft.TryGetValue(petSkill, out long left);
+                    AddExperience(petSkill, (amount + left) / share);
+                    petExperienceLeft[petSkill] = (amount + left) % share;
                 }
             }
             if (AddExperience(skill, amount))

@@ -98,8 +98,8 @@ namespace Quepland.Shared {
                 }
                 else
                 {
-                    builder.AddAttribute(16, "src", "data/ItemIcons/Unlock.png");
-                    builder.AddAttribute(17, "style", "width:20px;opacity:0.6;margin:2px");
+                    builder.AddAttribute(14, "src", "data/ItemIcons/Unlock.png");
+                    builder.AddAttribute(15, "style", "width:20px;opacity:0.6;margin:2px");
                 }
                 builder.AddAttribute(21, "onclick", new Action(() => { ToggleLock(item.Key); }));
                 builder.OpenElement(18, "img");

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Quepland.Shared
 {
-    public class MenuButtons : ComponentBase
+    public class MenuButtons : ComponentBase, IDisposable
     {
         [Inject] private GameState GameState { get; set; }
 
@@ -33,6 +33,18 @@ namespace Quepland.Shared
             builder.CloseElement();
             builder.CloseElement();
         }
+
+        protected override void OnInitialized()
+        {
+            GameState.StateChanged += OnGameStateChanged;
+        }
+
+        public void Dispose()
+        {
+            GameState.StateChanged -= OnGameStateChanged;
+        }
+
+        private void OnGameStateChanged(object sender, EventArgs e) => StateHasChanged();
 
         private void ShowMenu(string menu)
         {

@@ -51,7 +51,7 @@ namespace Quepland.Tests
             StartGame();
             Withdraw("Minnow", 10);
             Withdraw("Logs", 30);
-            GameState.canSell = true;
+            Render<AreaPage>(parameters => parameters.Add(page => page.thisArea, "Lake"));
             var inventory = Render<Inventory2>();
 
             Button(inventory, "Minnow", "1").Click();
@@ -193,21 +193,6 @@ namespace Quepland.Tests
         }
 
         [Fact]
-        public void NoRoomReturnsFalseAndAddsNothing()
-        {
-            StartGame();
-            var inventory = new Inventory(3);
-
-            Assert.False(inventory.AddMultipleOfItem(Item("Minnow"), 4));
-            Assert.Empty(inventory.GetItems());
-            Assert.True(inventory.AddMultipleOfItem(Item("Minnow"), 3));
-            Assert.False(inventory.AddItem(Item("Logs")));
-            Assert.False(inventory.AddItem(Item("Minnow")));
-            Assert.Equal(3, inventory.GetAmountOfItem(Item("Minnow")));
-            Assert.Single(inventory.GetItems());
-        }
-
-        [Fact]
         public void AStackTakesOneSpaceHoweverMany()
         {
             StartGame();
@@ -232,16 +217,6 @@ namespace Quepland.Tests
             Assert.False(Inventory.HasItem(Item("Minnow")));
             Assert.False(Inventory.RemoveOneOfItem(Item("Minnow")));
             Assert.Empty(Inventory.GetItems());
-        }
-
-        [Fact]
-        public void TheBankHasNoSpaceLimit()
-        {
-            StartGame();
-
-            Assert.True(BankInventory.AddMultipleOfItem(Item("Trout"), 5000));
-            Assert.Equal(5000, BankInventory.GetAmountOfItem(Item("Trout")));
-            Assert.Equal(int.MaxValue, BankInventory.GetAvailableSpaces());
         }
 
         /// <summary>

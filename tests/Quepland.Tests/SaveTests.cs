@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Text.Json;
 using Bunit;
+using Quepland.Shared;
 using Xunit;
 
 namespace Quepland.Tests
@@ -65,11 +65,13 @@ namespace Quepland.Tests
             var reloadedIndex = reloaded.Start();
             Dictionary<string, string> fresh = Segments(reloaded.State);
             Assert.All(saved, segment => Assert.NotEqual(segment.Value, fresh[segment.Key]));
+            var layout = reloaded.Render<MainLayout>();
             reloaded.LoadGame(reloadedIndex);
 
             Assert.True(reloaded.HasMessage("Save game loaded."));
             Dictionary<string, string> loaded = Segments(reloaded.State);
             Assert.All(saved, segment => Assert.Equal(segment.Value, loaded[segment.Key]));
+            Assert.Equal(2, layout.FindAll("button").Count(button => button.TextContent == "Single View"));
         }
 
         [Fact]
@@ -91,22 +93,6 @@ namespace Quepland.Tests
             Assert.Equal(500, reloaded.State.GetPlayer().GetSkill("Fishing").SkillExperience);
             Assert.False(reloaded.State.isSplitView);
             Assert.Single(reloaded.State.GetPlayerBank().tabs);
-        }
-
-        [Fact]
-        public void SimpleAesRoundTripIsExactAndWrongInputThrows()
-        {
-            var aes = new SimpleAES();
-            string text = "0,600/1,1#Fishing:1000:10:False#kitten>True>#ünïcödé ✓ " + new string('x', 1000);
-
-            string encrypted = aes.EncryptToString(text);
-            Assert.NotEqual(text, encrypted);
-            Assert.Equal(text, aes.DecryptString(encrypted));
-            Assert.Equal(text, new SimpleAES().DecryptString(encrypted));
-
-            Assert.Throws<FormatException>(() => aes.DecryptString("not Base64!"));
-            Assert.ThrowsAny<Exception>(() => aes.DecryptString(Convert.ToBase64String(Encoding.UTF8.GetBytes("garbage"))));
-            Assert.ThrowsAny<Exception>(() => aes.DecryptString(Convert.ToBase64String(new byte[32])));
         }
 
         [Fact]

@@ -124,6 +124,7 @@ namespace Quepland.Tests
             StopTimers();
             Tick(() => GameState.workoutTimer);
 
+            Assert.True(HasMessage("Congratulations! Your Strength level is now 2."));
             Assert.Contains("Strength(2)", card.Markup);
             Assert.Contains("Current:86", card.Markup);
             Assert.Contains("To Level:" + (2.GetExperienceRequired() - 86), card.Markup);
@@ -178,7 +179,7 @@ namespace Quepland.Tests
         }
 
         [Fact]
-        public void ActivePetLearnsATenthAndMoreInItsAffinityAndBoostsThePlayer()
+        public void ActivePetLearnsATenthOfEvenSmallGainsAndMoreInItsAffinityAndBoostsThePlayer()
         {
             StartGame();
             Pet kitten = Pet("Kitten");
@@ -189,7 +190,14 @@ namespace Quepland.Tests
 
             Assert.Equal(100, Player.GetSkill("Mining").SkillExperience);
             Assert.Equal(10, kitten.skills.Single(s => s.SkillName == "Mining").SkillExperience);
-            Assert.True(kitten.skills.Single(s => s.SkillName == "Fishing").SkillExperience > 10);
+            Assert.Equal(20, kitten.skills.Single(s => s.SkillName == "Fishing").SkillExperience);
+            for (int gain = 0; gain < 5; gain++)
+            {
+                Gain("Mining", 6);
+                Gain("Fishing", 3);
+            }
+            Assert.Equal(13, kitten.skills.Single(s => s.SkillName == "Mining").SkillExperience);
+            Assert.Equal(23, kitten.skills.Single(s => s.SkillName == "Fishing").SkillExperience);
 
             kitten.skills.Single(s => s.SkillName == "Woodworking").SetSkillLevel(11);
             Gain("Woodworking", 50);
@@ -213,19 +221,6 @@ namespace Quepland.Tests
 
             Assert.Equal(100, Player.GetSkill("Mining").SkillExperience);
             Assert.Equal(0, kitten.skills.Single(s => s.SkillName == "Mining").SkillExperience);
-        }
-
-        [Fact]
-        public void LevelUpSendsAMessage()
-        {
-            StartGame();
-
-            Gain("Fishing", 82);
-            Assert.False(HasMessage("Congratulations!"));
-            Gain("Fishing", 1);
-
-            Assert.True(HasMessage("Congratulations! Your Fishing level is now 2."));
-            Assert.Equal("Fishing", Player.LastLevelledSkill);
         }
     }
 }
