@@ -186,6 +186,10 @@ namespace Quepland.Pages
 
 		public void AutoCollect()
 		{
+			if (GameState.GetPlayer().activeFollower == null)
+			{
+				return;
+			}
 			int totalFish = 0;
 			Dictionary<GameItem, int> transactionItems = new Dictionary<GameItem, int>();
 			foreach (KeyValuePair<GameItem, int> pair in GameState.GetPlayerInventory().GetItems())

@@ -194,7 +194,7 @@ namespace Quepland.Pages
 
         public void AutoCollect()
         {
-            if(stopMining){
+            if(stopMining || GameState.GetPlayer().activeFollower == null){
                 return;
             }
             // currentAmount keeps the total hauled at or below MaxCarry. For example, with

@@ -456,6 +456,11 @@ namespace Quepland.Pages
         {
             MessageManager.AddMessage("Save Game Reset. Please reload the page to avoid errors.");
             localStorage.Clear();
+            if (GameState.autoSaveTimer != null)
+            {
+                GameState.autoSaveTimer.Dispose();
+                GameState.autoSaveTimer = null;
+            }
             StateHasChanged();
         }
 
@@ -626,6 +631,7 @@ namespace Quepland.Pages
                         var tempID = Int32.Parse(building.Split('>')[0]);
                         var currentBuilding = Program.buildingManager.GetBuildingByID(tempID);
                         var tempSlotStrings = building.Split('>')[1].Split('_');
+                        currentBuilding.TanneryItems.Clear();
 
                         foreach (var slot in tempSlotStrings)
                         {

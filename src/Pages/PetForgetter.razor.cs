@@ -242,6 +242,8 @@ namespace Quepland.Pages
         private void SetPet(Pet pet)
         {
             currentPet = pet;
+            currentSkill = null;
+            costToForget = 0;
             GameState.UpdateState();
         }
 

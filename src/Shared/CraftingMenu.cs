@@ -220,7 +220,9 @@ namespace Quepland.Shared
                         int resultingAmount = Math.Max(itemCreated.MadeOnCreation, 1);
                         if (!GameState.GetPlayerInventory().AddMultipleOfItem(itemCreated, resultingAmount))
                         {
+                            GameState.GetPlayerInventory().AddMultipleOfItemUnlimited(sourceItem, 1);
                             CancelUse();
+                            return;
                         }
                         MessageManager.AddMessage(itemCreated.GatherString);
                         GameState.GetPlayer().GainExperience(itemCreated.ExperienceGained);
@@ -248,7 +250,12 @@ namespace Quepland.Shared
                 {
                     //If the creation item has a cost to create.
                     GameState.GetPlayerInventory().RemoveItems(sourceItem, itemCreated.AmountOfIngredientsToCreate);
-                    GameState.GetPlayerInventory().AddItem(itemCreated);
+                    if (!GameState.GetPlayerInventory().AddItem(itemCreated))
+                    {
+                        GameState.GetPlayerInventory().AddMultipleOfItemUnlimited(sourceItem, itemCreated.AmountOfIngredientsToCreate);
+                        CancelUse();
+                        return;
+                    }
                     MessageManager.AddMessage(itemCreated.GatherString);
                     GameState.GetPlayer().GainExperience(itemCreated.ExperienceGained);
 

@@ -615,6 +615,7 @@ namespace Quepland.Shared {
             GameState.safeToSave = false;
             if (GameState.GetPlayerInventory().GetAvailableSpaces() < itemCreateAmount) {
                 if (itemCreateAmount != 1 || !Program.itemDatabase.GetItemByID(item.UnpackIDs[0]).IsStackable) {
+                    GameState.safeToSave = true;
                     return "";
                 }
             }
@@ -647,7 +648,9 @@ namespace Quepland.Shared {
                     if (GameState.GetPlayerInventory().RemoveOneOfItem(itemUsed)) {
                         int amountCreated = Math.Max(item.MadeOnCreation, 1);
                         if (!GameState.GetPlayerInventory().AddMultipleOfItem(item, amountCreated)) {
+                            GameState.GetPlayerInventory().AddMultipleOfItemUnlimited(itemUsed, 1);
                             CancelUse();
+                            return;
                         }
 
                         MessageManager.AddMessage(item.GatherString);
@@ -671,7 +674,11 @@ namespace Quepland.Shared {
                 else {
                     GameState.GetPlayerInventory().RemoveItems(itemUsed, item.AmountOfIngredientsToCreate);
 
-                    GameState.GetPlayerInventory().AddItem(item);
+                    if (!GameState.GetPlayerInventory().AddItem(item)) {
+                        GameState.GetPlayerInventory().AddMultipleOfItemUnlimited(itemUsed, item.AmountOfIngredientsToCreate);
+                        CancelUse();
+                        return;
+                    }
                     MessageManager.AddMessage(item.GatherString);
                     GameState.GetPlayer().GainExperience(item.ExperienceGained);
                     if (currentUsedItem.DestroyOnUse) {

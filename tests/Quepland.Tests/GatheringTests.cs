@@ -95,6 +95,27 @@ namespace Quepland.Tests
         }
 
         [Fact]
+        public void MiningFollowerHaulsGemsToTheBankUntilUnassigned()
+        {
+            var menu = StartMining(out string vein);
+            GameState.GetPlayer().activeFollower = Program.followerManager.GetFollowers().Single(f => f.Name == "Miner Mo");
+            Button(menu, "Mine " + vein).Click();
+            StopTimers();
+            Tick(() => GameState.gatherTimer);
+            GameItem gem = Inventory.GetItems().Keys.Single(item => item.ActionRequired == "Mining" && !item.IsEquipable);
+
+            Tick(() => GameState.autoCollectTimer);
+            Assert.False(Inventory.HasItem(gem));
+            Assert.Equal(1, BankInventory.GetAmountOfItem(gem));
+            Assert.True(HasMessage("Miner Mo takes as many gems as they can back to the bank."));
+
+            Tick(() => GameState.gatherTimer);
+            Button(Render<Quepland.Pages.Followers>(), "Unfollow").Click();
+            Tick(() => GameState.autoCollectTimer);
+            Assert.Single(Inventory.GetItems().Keys, item => item.ActionRequired == "Mining" && !item.IsEquipable);
+        }
+
+        [Fact]
         public void FollowerAutoCollectMovesFishToTheBankAndBringsBait()
         {
             StartGame();
@@ -114,6 +135,11 @@ namespace Quepland.Tests
             Assert.False(BankInventory.HasItem(Item("Minnow")));
             Assert.True(Inventory.HasItem(Item("Fishing Rod")));
             Assert.True(HasMessage("Fisher Fred returns with more bait."));
+
+            Inventory.AddItem(Item("Trout"));
+            Button(Render<Quepland.Pages.Followers>(), "Unfollow").Click();
+            Tick(() => GameState.autoCollectTimer);
+            Assert.True(Inventory.HasItem(Item("Trout")));
         }
 
         [Fact]

@@ -170,8 +170,10 @@ namespace Quepland.Tests
             Assert.Contains("You don't have anything you can craft right now.", menu.Markup);
             Withdraw("Wood Carving Knife", 1);
             Withdraw("Logs", 30);
+            Withdraw("Sandpaper", 5);
             menu.Render();
             Assert.Contains("Can make:30", Row(menu, "Arrow Shafts").Markup);
+            Assert.Contains("Can make:5", Row(menu, "Polished Plank").Markup);
             Assert.True(Button(menu, "Longbow", "One").HasAttribute("disabled"));
 
             Button(menu, "Arrow Shafts", "All").Click();
@@ -190,6 +192,39 @@ namespace Quepland.Tests
             Assert.Equal(45, Inventory.GetAmountOfItem(Item("Arrow Shafts")));
             Assert.Equal(27, Inventory.GetAmountOfItem(Item("Logs")));
             Assert.Equal(15, GameState.GetPlayer().GetSkill("Woodworking").SkillExperience);
+        }
+
+        [Fact]
+        public void CraftingWithNoRoomForTheProductKeepsTheMaterials()
+        {
+            StartGame();
+            Withdraw("Wood Carving Knife", 1);
+            Withdraw("Logs", 30);
+            Withdraw("Sandpaper", 5);
+            Inventory.AddMultipleOfItem(Item("Trout"), Inventory.GetAvailableSpaces());
+            var menu = Render<CraftingMenu>();
+            var inventory = Render<Inventory2>();
+
+            void AssertNothingMade()
+            {
+                Assert.Equal((30, 5), (Inventory.GetAmountOfItem(Item("Logs")), Inventory.GetAmountOfItem(Item("Sandpaper"))));
+                Assert.Equal(0, GameState.GetPlayer().GetSkill("Woodworking").SkillExperience);
+                Assert.Empty(MessageManager.GetMessages());
+                Assert.False(GameState.isUsing);
+            }
+            foreach (string product in new[] { "Arrow Shafts", "Wooden Shield" })
+            {
+                Button(menu, product, "One").Click();
+                Tick(() => GameState.createRepeatTimer);
+                AssertNothingMade();
+            }
+            foreach (var (tool, product) in new[] { ("Wood Carving Knife", "Wooden Shield"), ("Sandpaper", "Polished Plank") })
+            {
+                Button(inventory, tool, "Use " + tool).Click();
+                Button(inventory, "Logs", product).Click();
+                Tick(() => GameState.createRepeatTimer);
+                AssertNothingMade();
+            }
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace Quepland.Tests
             Pet kitten = Program.petManager.GetPets().Single(p => p.Name == "Kitten");
             Player.Pets.Add(kitten);
             Player.activePet = kitten;
+            Program.buildingManager.GetBuildingByID(1).TanneryItems.Add(new TanningSlot { ItemID = 23, Amount = 2 });
 
             await index.InvokeAsync(() => index.Instance.SaveCloudManually());
             Inventory.RemoveItems(Item("Fishing Rod"), 1);
@@ -60,6 +61,7 @@ namespace Quepland.Tests
             Assert.Equal(1, Player.activeFollower.ID);
             Assert.Equal("Kitten", Assert.Single(Player.Pets).Name);
             Assert.Equal("Kitten", Player.activePet.Name);
+            Assert.Equal(2, Assert.Single(Program.buildingManager.GetBuildingByID(1).TanneryItems).Amount);
         }
 
         [Fact]

@@ -102,10 +102,12 @@ namespace Quepland.Tests
 
             index.FindAll("button").Single(button => button.TextContent == "Reset Game").Click();
             Assert.Empty(JSInterop.Invocations["localStorage.clear"]);
+            Assert.NotNull(GameState.autoSaveTimer);
             index.FindAll("button").Single(button => button.TextContent == "Are you sure?").Click();
 
             Assert.Single(JSInterop.Invocations["localStorage.clear"]);
             Assert.True(HasMessage("Save Game Reset. Please reload the page to avoid errors."));
+            Assert.Null(GameState.autoSaveTimer);
         }
 
         /// <summary>The last value written to local storage under the key.</summary>

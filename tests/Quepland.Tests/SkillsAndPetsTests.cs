@@ -109,6 +109,13 @@ namespace Quepland.Tests
             Assert.Equal(0, fishing.SkillExperience);
             Assert.Equal(50000 - cost - secondCost, Inventory.GetCoins());
             Assert.True(Button(forgetter, "Forget").HasAttribute("disabled"));
+
+            Player.Pets.Add(Pet("Puppy"));
+            forgetter.Render();
+            forgetter.FindAll("a.dropdown-item").Single(a => a.TextContent == "Puppy").Click();
+            Assert.Equal("Cost to forget:0", forgetter.Find("p").TextContent);
+            Assert.Contains("Select a Skill", forgetter.Markup);
+            Assert.Equal("Select a pet and skill first.", Button(forgetter, "Forget").GetAttribute("title"));
         }
 
         [Fact]
