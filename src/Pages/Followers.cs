@@ -18,18 +18,18 @@ namespace Quepland.Pages
     using Blazored.LocalStorage;
     using System;
     using System.Net.Http;
-    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
-    [Microsoft.AspNetCore.Components.RouteAttribute("/Followers")]
-    public class Followers : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
+    [Layout(typeof(Quepland.Shared.MainLayout))]
+    [Route("/Followers")]
+    public class Followers : ComponentBase, IDisposable
     {
         /// <summary>
         /// Used only by Return, which sends the player to the bank page.
         /// </summary>
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager UriHelper { get; set; }
+        [Inject] private NavigationManager UriHelper { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private GameState GameState { get; set; }
+        [Inject] private GameState GameState { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private HttpClient Http { get; set; }
+        [Inject] private HttpClient Http { get; set; }
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {

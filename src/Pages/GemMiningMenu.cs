@@ -21,9 +21,9 @@ namespace Quepland.Pages
     using System;
     using System.Net.Http;
     using System.Collections.Generic;
-    [Microsoft.AspNetCore.Components.RouteAttribute("/{thisArea}/GemMining/")]
-    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
-    public class GemMiningMenu : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
+    [Route("/{thisArea}/GemMining/")]
+    [Layout(typeof(Quepland.Shared.MainLayout))]
+    public class GemMiningMenu : ComponentBase, IDisposable
     {
         Area area;
         /// <summary>
@@ -55,17 +55,17 @@ namespace Quepland.Pages
         bool GemPeakMessageSent = false;
         int timeToCenter = 20 * 60;
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private MessageManager MessageManager { get; set; }
+        [Inject] private MessageManager MessageManager { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private GameState GameState { get; set; }
+        [Inject] private GameState GameState { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private HttpClient Http { get; set; }
+        [Inject] private HttpClient Http { get; set; }
 
         /// <summary>
         /// Bound from the first URL segment of the route, for example "Forest" for
         /// "/Forest/GemMining/".
         /// </summary>
-        [global::Microsoft.AspNetCore.Components.ParameterAttribute] public string thisArea { get; set; }
+        [Parameter] public string thisArea { get; set; }
 
         /// <summary>
         /// Set to true by StopGathering and reset to false by MineGems and SearchForNewVein. While

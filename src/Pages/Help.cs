@@ -15,15 +15,15 @@ namespace Quepland.Pages
     using Blazored.LocalStorage;
     using System;
     using System.Net.Http;
-    [Microsoft.AspNetCore.Components.LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
-    [Microsoft.AspNetCore.Components.RouteAttribute("/Help")]
-    public class Help : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
+    [Layout(typeof(Quepland.Shared.MainLayout))]
+    [Route("/Help")]
+    public class Help : ComponentBase, IDisposable
     {
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager UriHelper { get; set; }
+        [Inject] private NavigationManager UriHelper { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private GameState GameState { get; set; }
+        [Inject] private GameState GameState { get; set; }
 
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private HttpClient Http { get; set; }
+        [Inject] private HttpClient Http { get; set; }
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {

@@ -11,8 +11,8 @@ using System.Net.Http;
 
 namespace Quepland.Pages
 {
-    [LayoutAttribute(typeof(Quepland.Shared.MainLayout))]
-    [RouteAttribute("/")]
+    [Layout(typeof(Quepland.Shared.MainLayout))]
+    [Route("/")]
     public class Index : ComponentBase, IDisposable
     {
         public string pudding = "Not set.";

@@ -7,7 +7,7 @@ using System.Net.Http;
 
 namespace Quepland.Pages
 {
-    [Microsoft.AspNetCore.Components.Layout(typeof(Quepland.Shared.MainLayout))]
+    [Layout(typeof(Quepland.Shared.MainLayout))]
     [Route("/OldUpdates")]
     public class OldUpdates : ComponentBase, IDisposable
     {
