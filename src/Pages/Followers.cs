@@ -35,7 +35,7 @@ namespace Quepland.Pages
         {
             builder.OpenElement(0, "button");
             builder.AddAttribute(1, "class", "btn btn-primary");
-            builder.AddAttribute(2, "onclick", ((System.Action)(() => Return())));
+            builder.AddAttribute(2, "onclick", () => Return());
             builder.AddContent(3, "Return");
             builder.CloseElement();
             builder.AddMarkupContent(4, "\r\n");
@@ -82,7 +82,7 @@ namespace Quepland.Pages
             builder.AddAttribute(32, "class", "btn btn-primary");
             // The lambda captures the foreach variable, which C# gives a fresh copy on each pass,
             // so each Assign button hands over its own row's follower.
-            builder.AddAttribute(33, "onclick", ((System.Action)(() => Assign(follower))));
+            builder.AddAttribute(33, "onclick", () => Assign(follower));
             builder.AddContent(34, "Assign");
             builder.CloseElement();
             builder.CloseElement();
@@ -118,7 +118,7 @@ namespace Quepland.Pages
             builder.AddAttribute(55, "class", "btn btn-primary");
             // Unassign takes no argument because only the active follower's row shows this button,
             // and clearing the single activeFollower is enough.
-            builder.AddAttribute(56, "onclick", ((System.Action)(() => Unassign())));
+            builder.AddAttribute(56, "onclick", () => Unassign());
             builder.AddContent(57, "Unfollow");
             builder.CloseElement();
             builder.CloseElement();

@@ -100,7 +100,7 @@ namespace Quepland.Pages
                             __builder.AddContent(8,"Mine For Gems");
                         }
                         else if (stopMining == false) {
-                        __builder.AddAttribute(5,"onclick",(System.Action)(() => MineGems()));
+                        __builder.AddAttribute(5,"onclick",() => MineGems());
                         __builder.AddContent(8,"Mine " +currentVein.Name);
                         }
                         else {
@@ -119,7 +119,7 @@ namespace Quepland.Pages
                 } else {
                    // This branch is reached only when Mining is enabled and a gather or
                    // auto-collect timer exists.
-                   __builder.AddAttribute(9,"onclick",(System.Action)(() => StopGathering()));
+                   __builder.AddAttribute(9,"onclick",() => StopGathering());
                     __builder.AddContent(10, "Stop");
                 }
 
@@ -135,7 +135,7 @@ namespace Quepland.Pages
                     if (GameState.miningVeinSearchTimer != null || GameState.isGathering == true) {
                         __builder.AddAttribute(15, "disabled", true);
                     }
-            __builder.AddAttribute(16, "onclick", (System.Action)(() => SearchForNewVein()));
+            __builder.AddAttribute(16, "onclick", () => SearchForNewVein());
             __builder.AddContent(17, "Search for new vein");
             __builder.CloseElement();
 

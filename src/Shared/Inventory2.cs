@@ -158,33 +158,33 @@ namespace Quepland.Shared {
                 if (usableIDs != null) {
                     for (int i = 0; i < usableIDs.GetLength(0); i++) {
                         if (usableIDs[i, 0] == item.Key.Id) {
-                            builder.AddContent(42, (RenderFragment) UseButton(i, item.Key));
+                            builder.AddContent(42, UseButton(i, item.Key));
                         }
                     }
                 }
 
                 if (item.Key.IsUnpackable) {
-                    builder.AddContent(43, (RenderFragment) UnpackButton(item));
+                    builder.AddContent(43, UnpackButton(item));
                 }
 
                 if (item.Key.IsEdible) {
-                    builder.AddContent(44, (RenderFragment) EatButton(item.Key));
+                    builder.AddContent(44, EatButton(item.Key));
                 }
 
                 if (item.Key.IsEquipable) {
-                    builder.AddContent(45, (RenderFragment) EquipButtons(item));
+                    builder.AddContent(45, EquipButtons(item));
                 }
 
                 if (item.Key.IsArrow) {
-                    builder.AddContent(46, (RenderFragment) ArrowInfo(item));
+                    builder.AddContent(46, ArrowInfo(item));
                 }
 
                 if (GameState.canBank) {
-                    builder.AddContent(47, (RenderFragment) BankButtons(item));
+                    builder.AddContent(47, BankButtons(item));
                 }
 
                 if (GameState.canSell && item.Key.Id != 0) {
-                    builder.AddContent(48, (RenderFragment)SellButtons(item));
+                    builder.AddContent(48, SellButtons(item));
                 }
             };
         }

@@ -75,47 +75,47 @@ namespace Quepland.Shared
                 builder.AddAttribute(9, "align", "left");
                 builder.OpenElement(10, "div");
                 builder.AddAttribute(11, "style", "cursor:pointer");
-                builder.AddAttribute(12, "onclick", ((Action)(() =>
+                builder.AddAttribute(12, "onclick", () =>
                 {
                     SetSortStyle(0);
-                })));
+                });
                 builder.AddContent(13, "Pets");
                 builder.CloseElement();
                 builder.CloseElement();
 
                 builder.OpenElement(13, "th");
-                builder.AddAttribute(13, "onclick", ((Action)(() =>
+                builder.AddAttribute(13, "onclick", () =>
                 {
                     SetSortStyle(1);
-                })));
+                });
                 builder.AddAttribute(13, "style", "cursor:pointer");
                 builder.AddContent(14, "Levels");
                 builder.CloseElement();
 
                 builder.OpenElement(15, "th");
-                builder.AddAttribute(16, "onclick", ((Action)(() =>
+                builder.AddAttribute(16, "onclick", () =>
                 {
                     SetSortStyle(2);
-                })));
+                });
                 builder.AddAttribute(16, "style", "cursor:pointer");
                 builder.AddContent(17, "Affinity");
                 builder.CloseElement();
 
                 builder.OpenElement(18, "th");
-                builder.AddAttribute(19, "onclick", ((Action)(() =>
+                builder.AddAttribute(19, "onclick", () =>
                 {
                     SetSortStyle(3);
-                })));
+                });
                 builder.AddAttribute(19, "style", "cursor:pointer");
                 builder.AddContent(20, "Highest Level");
                 builder.CloseElement();
 
                 builder.OpenElement(21, "th");
                 builder.AddAttribute(22, "text-align", "right");
-                builder.AddAttribute(22, "onclick", ((Action)(() =>
+                builder.AddAttribute(22, "onclick", () =>
                 {
                     SetSortStyle(4);
-                })));
+                });
                 builder.AddAttribute(22, "style", "cursor:pointer");
                 builder.AddContent(23, "Assign");
                 builder.CloseElement();
@@ -169,10 +169,10 @@ namespace Quepland.Shared
                 }
 
                 builder.OpenElement(18, "td");
-                builder.AddAttribute(18, "onclick", ((Action)(() =>
+                builder.AddAttribute(18, "onclick", () =>
                 {
                     ShowPetInfo(pet);
-                })));
+                });
                 // Hovering the name shows the affinity as a tooltip, and clicking it opens the
                 // detail view for this pet.
                 builder.AddAttribute(19, "title", pet.Affinity);
@@ -231,10 +231,10 @@ namespace Quepland.Shared
                 // no click handler. Every other pet's button makes that pet the active pet.
                 if (GameState.GetPlayer().activePet == null || GameState.GetPlayer().activePet.Name != pet.Name)
                 {
-                    builder.AddAttribute(18, "onclick", ((Action)(() =>
+                    builder.AddAttribute(18, "onclick", () =>
                     {
                         AssignPet(pet);
-                    })));
+                    });
                     builder.AddContent(18, "Assign");
                 }
                 else
@@ -282,10 +282,10 @@ namespace Quepland.Shared
                 builder.AddAttribute(10, "class", "btn btn-primary");
                 builder.AddAttribute(11, "style", "");
 
-                builder.AddAttribute(12, "onclick", ((Action)(() =>
+                builder.AddAttribute(12, "onclick", () =>
                 {
                     HidePetInfo();
-                })));
+                });
 
                 builder.AddContent(13, "Back");
                 builder.CloseElement();
@@ -358,10 +358,10 @@ namespace Quepland.Shared
 
                     }
                     builder.AddAttribute(22, "style", "height:20px;width:20px;");
-                    builder.AddAttribute(22, "onclick", ((Action)(() =>
+                    builder.AddAttribute(22, "onclick", () =>
                     {
                         ToggleSkillBlock(skill);
-                    })));
+                    });
 
                     builder.CloseElement();
 
