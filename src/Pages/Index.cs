@@ -390,9 +390,7 @@ namespace Quepland.Pages
 
         public async void LoadDataFromCloud()
         {
-            string loadedSaveData;
-            var returnedData = await Program.playfabManager.LoadData();
-            loadedSaveData = returnedData;
+            string loadedSaveData = await Program.playfabManager.LoadData();
            
             loadedSaveData = Encryptor.EncryptToString(loadedSaveData);
             LoadDataFromString(loadedSaveData);
@@ -839,10 +837,8 @@ namespace Quepland.Pages
         {
             try
             {
-                var tempUserID = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getUserID");
-                GameState.userID = tempUserID;
-                var tempToken = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getToken");
-                GameState.token = tempToken;
+                GameState.userID = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getUserID");
+                GameState.token = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getToken");
             }
             catch
             {

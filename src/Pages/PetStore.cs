@@ -342,10 +342,8 @@ namespace Quepland.Pages
                 return;
             try
             {
-                string m_UserID = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getUserID");
-                GameState.userID = m_UserID;
-                string m_Token = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getToken");
-                GameState.token = m_Token;
+                GameState.userID = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getUserID");
+                GameState.token = await JSRuntime.InvokeAsync<string>("kongregateFunctions.getToken");
             }
             catch
             {
