@@ -4,7 +4,7 @@
  * level. The row whose follower is the player's current activeFollower is highlighted and offers
  * Unfollow; every other unlocked row offers Assign. Both buttons write activeFollower through the
  * injected GameState and then call UpdateState, whose StateChanged event this page subscribes to
- * in OnInit, so the table redraws with the new highlight. The handler is removed again in Dispose.
+ * in OnInitialized, so the table redraws with the new highlight. The handler is removed again in Dispose.
  */
 #pragma warning disable 1591
 
@@ -130,7 +130,7 @@ namespace Quepland.Pages
                }
 
             // The three CloseElement calls below close tbody, table and the outer div, matching
-            // the opens at sequences 47, 43 and 40. Dropping one leaves the render tree
+            // the opens at sequences 13, 9 and 6. Dropping one leaves the render tree
             // unbalanced.
             builder.AddMarkupContent(60, "\r\n        ");
             builder.CloseElement();

@@ -319,11 +319,11 @@ namespace Quepland.Pages
 
         Reward FindVein(string gem) {
             List<Reward> rewards = new List<Reward>();
-            foreach(Reward item in Program.itemDatabase.GetRewards()) {
+            foreach(Reward reward in Program.itemDatabase.GetRewards()) {
                 // The match is a substring test, so any reward whose Name contains the gem word
                 // counts as a vein of that gem.
-                if (item.Name.Contains(gem)) {
-                    rewards.Add(item);
+                if (reward.Name.Contains(gem)) {
+                    rewards.Add(reward);
                 }
             }
             return rewards[rand.Next(rewards.Count)];

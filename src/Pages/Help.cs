@@ -1,6 +1,6 @@
 /*
  * Shows a fixed help page of question-and-answer paragraphs written as raw markup, with no content
- * taken from game data. It still injects GameState and subscribes to StateChanged in OnInit, so
+ * taken from game data. It still injects GameState and subscribes to StateChanged in OnInitialized, so
  * any state change redraws the page, and it removes the handler in Dispose.
  */
 #pragma warning disable 1591

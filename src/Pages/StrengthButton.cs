@@ -2,7 +2,7 @@
  * Renders one button that starts or stops weight-lifting, chosen by GameState.isWorkingOut.
  * Starting stores a repeating Timer in GameState.workoutTimer. Each tick grants Strength
  * experience, lengthens the timer's own interval and posts messages. A closure keeps the slowdown
- * factor and tiredness stage for that session. OnInit subscribes to GameState.StateChanged and
+ * factor and tiredness stage for that session. OnInitialized subscribes to GameState.StateChanged and
  * Dispose unsubscribes, so any shared state change redraws the button.
  */
 using System.Threading;

@@ -51,10 +51,10 @@ namespace Quepland.Shared
                 if (item.Key.IsUsable)
                 {
                     int index = 0;
-                    foreach (GameItem tool in GetCreatableItems(item.Key, out List<GameItem> sourceItems))
+                    foreach (GameItem creatableItem in GetCreatableItems(item.Key, out List<GameItem> sourceItems))
                     {
                         hasItemsToShow = true;
-                        builder.AddContent(7, LoadItem(tool, item.Key, sourceItems[index]));
+                        builder.AddContent(7, LoadItem(creatableItem, item.Key, sourceItems[index]));
                         index++;
                     }
                 }
@@ -313,15 +313,15 @@ namespace Quepland.Shared
                 sourceItems = null;
                 return (new List<GameItem>() { });
             }
-            int[,] cast = item.UsableIDs.To2DArray<int>();
+            int[,] usableIDs = item.UsableIDs.To2DArray<int>();
             List<GameItem> items = new List<GameItem>();
             sourceItems = new List<GameItem>();
-            for (int i = 0; i < cast.GetLength(0); i++)
+            for (int i = 0; i < usableIDs.GetLength(0); i++)
             {
-                if (GameState.GetPlayerInventory().HasItem(cast[i, 0]))
+                if (GameState.GetPlayerInventory().HasItem(usableIDs[i, 0]))
                 {
-                    items.Add(Program.itemDatabase.GetItemByID(cast[i, 1]));
-                    sourceItems.Add(Program.itemDatabase.GetItemByID(cast[i, 0]));
+                    items.Add(Program.itemDatabase.GetItemByID(usableIDs[i, 1]));
+                    sourceItems.Add(Program.itemDatabase.GetItemByID(usableIDs[i, 0]));
                 }
             }
             return items;
@@ -329,16 +329,16 @@ namespace Quepland.Shared
 
         protected override void OnInitialized()
         {
-            GameState.StateChanged += OnInventoryStateChanged;
+            GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();
         }
 
         public void Dispose()
         {
 
-            GameState.StateChanged -= OnInventoryStateChanged;
+            GameState.StateChanged -= OnGameStateChanged;
         }
 
-        private void OnInventoryStateChanged(object sender, EventArgs e) => StateHasChanged();
+        private void OnGameStateChanged(object sender, EventArgs e) => StateHasChanged();
     }
 }

@@ -25,16 +25,16 @@ namespace Quepland.Shared
         };
         protected override void OnInitialized()
         {
-            GameState.StateChanged += OnInventoryStateChanged;
+            GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();
         }
 
         public void Dispose()
         {
 
-            GameState.StateChanged -= OnInventoryStateChanged;
+            GameState.StateChanged -= OnGameStateChanged;
         }
 
-        private void OnInventoryStateChanged(object sender, EventArgs e) => StateHasChanged();
+        private void OnGameStateChanged(object sender, EventArgs e) => StateHasChanged();
     }
 }

@@ -633,16 +633,16 @@ namespace Quepland.Shared {
             return "";
         }
 
-        private string Create(GameItem itemUsed, int itemCreatedID) {
+        private string Create(GameItem itemUsed, int usableIndex) {
             if (GameState.createRepeatTimer != null) {
                 GameState.createRepeatTimer.Dispose();
                 GameState.createRepeatTimer = null;
             }
 
             int gatherSpeed =
-                Program.itemDatabase.GetItemByID(usableIDs[itemCreatedID, 1]).GatherSpeed;
+                Program.itemDatabase.GetItemByID(usableIDs[usableIndex, 1]).GatherSpeed;
             GameState.createRepeatTimer = new Timer(_ => {
-                GameItem item = Program.itemDatabase.GetItemByID(usableIDs[itemCreatedID, 1]);
+                GameItem item = Program.itemDatabase.GetItemByID(usableIDs[usableIndex, 1]);
                 GameState.safeToSave = false;
                 if (item.AmountOfIngredientsToCreate == 0) {
                     if (GameState.GetPlayerInventory().RemoveOneOfItem(itemUsed)) {
@@ -749,7 +749,7 @@ namespace Quepland.Shared {
         }
         
         protected override void OnInitialized() {
-            GameState.StateChanged += OnInventoryStateChanged;
+            GameState.StateChanged += OnGameStateChanged;
         }
 
         protected override void OnAfterRender(bool firstRender) {
@@ -757,10 +757,10 @@ namespace Quepland.Shared {
         }
 
         public void Dispose() {
-            GameState.StateChanged -= OnInventoryStateChanged;
+            GameState.StateChanged -= OnGameStateChanged;
         }
 
-        private void OnInventoryStateChanged(object sender, EventArgs e) {
+        private void OnGameStateChanged(object sender, EventArgs e) {
             StateHasChanged();
         }
 

@@ -4,7 +4,7 @@
  * row by row with LoadPet. The other is a detail page for a single pet, which nests LoadSkills for
  * its skill table. Clicks in either view call small handlers that change a field here or the
  * player's state and then ask for a re-render. A GameState.StateChanged subscription made in
- * OnInit keeps the screen redrawing when shared game state changes, and Dispose removes it.
+ * OnInitialized keeps the screen redrawing when shared game state changes, and Dispose removes it.
  */
 using System;
 using Microsoft.AspNetCore.Components;
@@ -501,19 +501,19 @@ namespace Quepland.Shared
         /// </summary>
         protected override void OnInitialized()
         {
-            GameState.StateChanged += OnInventoryStateChanged;
+            GameState.StateChanged += OnGameStateChanged;
             StateHasChanged();
         }
 
         /// <summary>
-        /// Removes the same handler that OnInit added, so the GameState event no longer holds a
+        /// Removes the same handler that OnInitialized added, so the GameState event no longer holds a
         /// reference to this component or calls into it after disposal.
         /// </summary>
-        public void Dispose() => GameState.StateChanged -= OnInventoryStateChanged;
+        public void Dispose() => GameState.StateChanged -= OnGameStateChanged;
 
         /// <summary>
         /// Ignores the sender and the arguments: any state change triggers a full re-render.
         /// </summary>
-        void OnInventoryStateChanged(object sender, EventArgs e) => StateHasChanged();
+        void OnGameStateChanged(object sender, EventArgs e) => StateHasChanged();
     }
 }
